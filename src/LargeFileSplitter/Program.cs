@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace JALNOTIA.Tools.LargeFileSplitter
+{
+    internal class Program
+    {
+        private static void Main(string[] args)
+        {
+            // Set up configuration and report
+            var configuration = new Configuration(args);
+            if (!configuration.Valid)
+            {
+                configuration.ShowOutput = !configuration.LogFolderValid;
+                new Report(configuration) {Errors = {configuration.Errors.ToString()}}.ShowErrors();
+                // ReSharper disable once LocalizableElement
+                if (configuration.ShowOutput) Console.ReadKey();
+                return;
+            }
+
+            var report = new Report(configuration);
+
+            var outputFolder = configuration.OutputFolder;
+
+            var outputFilename = Path.GetFileNameWithoutExtension(configuration.FileToSplit);
+            var pathToNewFiles = outputFolder + "\\" + outputFilename + "_{0}." + configuration.OutputFileExtension;
+            
+            var outputFileCounter = 0;
+            var outputRows = new List<string>();
+            var totalOutputFiles = 0;
+            report.AddLogLine($"{DateTime.Now.ToShortDateString()} {DateTime.Now:HH:mm:ss} - Start splitting file.\r\n");
+            try
+            {
+                using (var sr = new StreamReader(configuration.FileToSplit))
+                {
+                    var counter = 0;
+                    string line;
+                    while ((line = sr.ReadLine()) != null)
+                    {
+                        if (counter++ >= configuration.BlockSize)
+                        {
+                            totalOutputFiles++;
+                            outputFileCounter++;
+                            File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows);
+                            outputRows.Clear();
+                            if (configuration.OutputFirstNBlocks > 0 && outputFileCounter >= configuration.OutputFirstNBlocks) break;
+                            counter = 1;
+                        }
+                        outputRows.Add(line);
+                    }
+                }
+                if (outputRows.Count > 0)
+                {
+                    totalOutputFiles++;
+                    outputFileCounter++;
+                    File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows);
+                }
+                report.AddLogLine($"{DateTime.Now.ToShortDateString()} {DateTime.Now:HH:mm:ss} - {totalOutputFiles} output files created.");
+            }
+            catch (Exception ex)
+            {
+                report.Errors.Add(ex.Message);
+            }
+            report.End();
+        }
+    }
+}
