@@ -24,7 +24,7 @@ namespace JALNOTIA.Tools.LargeFileSplitter
             var outputFolder = configuration.OutputFolder;
 
             var outputFilename = Path.GetFileNameWithoutExtension(configuration.FileToSplit);
-            var pathToNewFiles = outputFolder + "\\" + outputFilename + "_{0}." + configuration.OutputFileExtension;
+            var pathToNewFiles = Path.Combine(outputFolder, outputFilename + "_{0}." + configuration.OutputFileExtension);
             
             var outputFileCounter = 0;
             var outputRows = new List<string>();
