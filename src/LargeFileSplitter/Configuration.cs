@@ -35,9 +35,9 @@ namespace JALNOTIA.Tools.LargeFileSplitter
                 if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["LogFolder"])) 
                     LogFolder = ConfigurationManager.AppSettings["LogFolder"];
                 if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["BlockSize"]))
-                    BlockSize = int.Parse(ConfigurationManager.AppSettings["BlockSize"]);
+                    BlockSize = int.TryParse(ConfigurationManager.AppSettings["BlockSize"], out int i) ? i : (int?) null;
                 if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["OutputFirstNBlocks"])) 
-                    OutputFirstNBlocks = int.Parse(ConfigurationManager.AppSettings["OutputFirstNBlocks"]);
+                    OutputFirstNBlocks = int.TryParse(ConfigurationManager.AppSettings["OutputFirstNBlocks"], out int i) ? i : (int?) null;
                 if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["OutputFileExtension"])) 
                     OutputFileExtension = ConfigurationManager.AppSettings["OutputFileExtension"];
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace JALNOTIA.Tools.LargeFileSplitter
 {
@@ -32,7 +33,9 @@ namespace JALNOTIA.Tools.LargeFileSplitter
             report.AddLogLine($"{DateTime.Now.ToShortDateString()} {DateTime.Now:HH:mm:ss} - Start splitting file.\r\n");
             try
             {
-                using (var sr = new StreamReader(configuration.FileToSplit))
+                // Without a byte-order mark, Latin-1 passes every byte through, so the pieces keep the file's code page
+                Encoding encoding;
+                using (var sr = new StreamReader(configuration.FileToSplit, Encoding.GetEncoding(28591)))
                 {
                     var counter = 0;
                     string line;
@@ -42,19 +45,20 @@ namespace JALNOTIA.Tools.LargeFileSplitter
                         {
                             totalOutputFiles++;
                             outputFileCounter++;
-                            File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows);
+                            File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows, sr.CurrentEncoding);
                             outputRows.Clear();
                             if (configuration.OutputFirstNBlocks > 0 && outputFileCounter >= configuration.OutputFirstNBlocks) break;
                             counter = 1;
                         }
                         outputRows.Add(line);
                     }
+                    encoding = sr.CurrentEncoding;
                 }
                 if (outputRows.Count > 0)
                 {
                     totalOutputFiles++;
                     outputFileCounter++;
-                    File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows);
+                    File.WriteAllLines(string.Format(pathToNewFiles, outputFileCounter.ToString("D8")), outputRows, encoding);
                 }
                 report.AddLogLine($"{DateTime.Now.ToShortDateString()} {DateTime.Now:HH:mm:ss} - {totalOutputFiles} output files created.");
             }

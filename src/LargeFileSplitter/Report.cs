@@ -95,14 +95,14 @@ namespace JALNOTIA.Tools.LargeFileSplitter
                     foreach (var error in Errors)
                         errors.AppendLine(error);
                     stringBuilder.Append(errors);
-                    File.WriteAllText(Path.Combine(_outputFolder, $"app_{DateTime.Now:yyyyMMddhhmm}.error"), _log.ToString());
+                    File.WriteAllText(Path.Combine(_outputFolder, $"app_{DateTime.Now:yyyyMMddHHmm}.error"), _log.ToString() + errors);
                 }
                 stringBuilder.AppendLine($"\r\n{DateTime.Now.ToShortDateString()} {DateTime.Now:HH:mm:ss} - End");
                 stringBuilder.AppendLine("");
                 stringBuilder.AppendLine("Elapsed time: " + ElapsedTime());
                 stringBuilder.AppendLine("");
                 AddLog(stringBuilder);
-                File.WriteAllText(Path.Combine(_logFolder, $"{new FileInfo(_configuration.FileToSplit).Name}_{DateTime.Now:yyyyMMddhhmm}.log"), _log.ToString());
+                File.WriteAllText(Path.Combine(_logFolder, $"{new FileInfo(_configuration.FileToSplit).Name}_{DateTime.Now:yyyyMMddHHmm}.log"), _log.ToString());
             }
         }
 
@@ -154,7 +154,7 @@ namespace JALNOTIA.Tools.LargeFileSplitter
             }
 
             if (_configuration.LogFolderValid)
-                File.WriteAllLines(Path.Combine(_logFolder, $"{Path.GetFileName(_configuration.FileToSplit)}_{DateTime.Now:yyyyMMddhhmm}.error"), Errors);
+                File.WriteAllLines(Path.Combine(_logFolder, $"{Path.GetFileName(_configuration.FileToSplit)}_{DateTime.Now:yyyyMMddHHmm}.error"), Errors);
         }
     }
 }

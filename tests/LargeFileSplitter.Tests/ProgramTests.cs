@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace JALNOTIA.Tools.LargeFileSplitter.Tests
@@ -58,6 +59,13 @@ namespace JALNOTIA.Tools.LargeFileSplitter.Tests
             Assert.Contains("Start splitting file.", log);
             Assert.Contains("3 output files created.", log);
             Assert.Contains("Elapsed time:", log);
+
+            foreach (var encoding in new[] {Encoding.GetEncoding(28591), Encoding.Unicode})
+            {
+                File.WriteAllLines(_data, new[] {"café", "naïve", "über"}, encoding);
+                Run(Exe, $"FileToSplit={_data}", $"OutputFolder={_out}", $"LogFolder={_log}", "BlockSize=2");
+                Assert.Equal(new[] {"café", "naïve"}, File.ReadAllLines(Path.Combine(_out, "data_00000001.txt"), encoding));
+            }
         }
 
         [Fact]
@@ -90,6 +98,10 @@ namespace JALNOTIA.Tools.LargeFileSplitter.Tests
             Assert.Equal(3, Files(other).Length);
             Assert.Empty(Files(_out));
             Assert.Single(Files(_log, "*.log"));
+
+            File.WriteAllText(exe + ".config", File.ReadAllText(exe + ".config").Replace("\"10\"", "\"x\""));
+            Run(exe, $"FileToSplit={_data}", $"OutputFolder={other}");
+            Assert.Contains("Please provide an integer value for argument BlockSize", File.ReadAllText(Directory.GetFiles(_log, "data.txt_*.error").Single()));
         }
 
         [Fact]
@@ -127,7 +139,7 @@ namespace JALNOTIA.Tools.LargeFileSplitter.Tests
             Assert.Contains("Errors:", log);
             Assert.Contains("data_00000001.txt", log.Substring(log.IndexOf("Errors:", StringComparison.Ordinal)));
             Assert.DoesNotContain("output files created.", log);
-            Assert.Single(Files(_out, "app_*.error"));
+            Assert.Contains("data_00000001.txt", File.ReadAllText(Directory.GetFiles(_out, "app_*.error").Single()));
         }
 
         [Fact]
