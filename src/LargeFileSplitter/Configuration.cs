@@ -65,10 +65,10 @@ namespace JALNOTIA.Tools.LargeFileSplitter
                         LogFolder = s[1];
                         break;
                     case "blocksize":
-                        BlockSize = int.TryParse(s[1], out int i) ? int.Parse(s[1]) : (int?) null;
+                        BlockSize = int.TryParse(s[1], out int i) ? i : (int?) null;
                         break;
                     case "outputfirstnblocks":
-                        OutputFirstNBlocks = int.TryParse(s[1], out i) ? int.Parse(s[1]) : (int?) null;
+                        OutputFirstNBlocks = int.TryParse(s[1], out i) ? i : (int?) null;
                         break;
                     case "outputfileextension":
                         OutputFileExtension = s[1];
