@@ -9,7 +9,7 @@ namespace JALNOTIA.Tools.LargeFileSplitter
 {
     internal class Report
     {
-        private const int Consolewidth = 70;
+        private const int ConsoleWidth = 70;
         private readonly DateTime _processStart;
         private DateTime _processEnd;
         private readonly bool _showOutput;
@@ -52,11 +52,11 @@ namespace JALNOTIA.Tools.LargeFileSplitter
             if (_showOutput)
             {
                 Console.CursorTop = 5;
-                Console.WriteLine(new string('=', Consolewidth));
-                Console.WriteLine("JALNOTIA".CenterString(Consolewidth));
-                Console.WriteLine(configuration.ReportTitle.CenterString(Consolewidth));
-                Console.WriteLine(version.CenterString(Consolewidth));
-                Console.WriteLine(new string('=', Consolewidth));
+                Console.WriteLine(new string('=', ConsoleWidth));
+                Console.WriteLine("JALNOTIA".CenterString(ConsoleWidth));
+                Console.WriteLine(configuration.ReportTitle.CenterString(ConsoleWidth));
+                Console.WriteLine(version.CenterString(ConsoleWidth));
+                Console.WriteLine(new string('=', ConsoleWidth));
                 Console.CursorLeft = 0;
                 Console.CursorTop += 2;
                 Console.WriteLine("Start: {0:d-M-yyyy (H:mm)}", _processStart);
@@ -122,9 +122,9 @@ namespace JALNOTIA.Tools.LargeFileSplitter
             Console.WriteLine("Elapsed time: {0}.", ElapsedTime());
             Console.CursorLeft = 0;
             Console.CursorTop += 2;
-            Console.WriteLine(new string('=', Consolewidth));
-            Console.WriteLine("End".CenterString(Consolewidth));
-            Console.WriteLine(new string('=', Consolewidth));
+            Console.WriteLine(new string('=', ConsoleWidth));
+            Console.WriteLine("End".CenterString(ConsoleWidth));
+            Console.WriteLine(new string('=', ConsoleWidth));
             Console.WriteLine("");
             Console.WriteLine("Press any key to close this window.");
         }
